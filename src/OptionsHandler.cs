@@ -157,6 +157,9 @@ namespace BrutalLegendModManager
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 File.WriteAllText(filePath, newText);
             }
+            // The handler now holds the saved values, which SaveToBlConfigFiles writes out.
+            foreach (OptionHandlerInfo info in handlers)
+                info.JsonReader?.Invoke(info, this, j);
         }
 
         internal void SaveToBlConfigFiles(bool isOriginal, string blConfigOverridesFilePath, string blConfigDefaultsFilePath)
