@@ -10,7 +10,7 @@ namespace BrutalLegendModManager
 
         internal SiteInnerFile(string directPath, SimpleHash sha1) : base(DetermineFilename(directPath), sha1) { DirectPath = Ensure.ArgNotBlank(directPath, nameof(directPath)); }
 
-        private static string DetermineFilename(string directPath)
+        internal static string DetermineFilename(string directPath)
         {
             Ensure.ArgNotBlank(directPath, nameof(directPath));
             int forwardSlashPos = directPath.LastIndexOf("/");

@@ -33,7 +33,7 @@ namespace BrutalLegendModManager
             Ensure.ArgNotBlank(zipPath, nameof(zipPath));
             using (var zip = ZipFile.OpenRead(zipPath))
             {
-                var names = zip.Entries.Select(x => NormalizePath(x.FullName)).Select(x => x.Substring(x.LastIndexOf('/') + 1)).ToHashSet(StringComparer.OrdinalIgnoreCase);
+                var names = zip.Entries.Select(x => SiteInnerFile.DetermineFilename(x.FullName)).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 return new MatchingKnownFileList(AllKnownFilesList.Instance.Where(x => names.Contains(x.FilenameOnly)));
             }
         }
