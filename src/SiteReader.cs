@@ -69,16 +69,8 @@ namespace BrutalLegendModManager
         internal static async Task<string> ReadSiteAsText(string url)
         {
             Ensure.ArgNotBlank(url, nameof(url));
-            try
-            {
-                return await (await client.GetAsync(url)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-            }
-            catch (Exception) // try the http version
-            {
-                string failoverUrl = ReplaceHttpsWithHttpOrNull(url);
-                if (string.IsNullOrWhiteSpace(failoverUrl)) { throw; }
-                return await (await client.GetAsync(failoverUrl)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
-            }
+            // No retry over plain http: the listing carries the hashes that each download is checked against.
+            return await (await client.GetAsync(url)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
         }
 
         internal static async Task DownloadFile(string uri, FileStream destination, CancellationToken cancelToken, IProgress<long> progressBytes)
@@ -88,7 +80,10 @@ namespace BrutalLegendModManager
             try
             {
                 destination.Seek(0, SeekOrigin.Begin);
-                await StreamCopyAsync(await client.GetStreamAsync(uri), destination, cancelToken, progressBytes);
+                using (var source = await client.GetStreamAsync(uri))
+                {
+                    await StreamCopyAsync(source, destination, cancelToken, progressBytes);
+                }
             }
             catch (Exception firstEx)
             {
@@ -100,7 +95,10 @@ namespace BrutalLegendModManager
                 try
                 {
                     destination.Seek(0, SeekOrigin.Begin);
-                    await StreamCopyAsync(await client.GetStreamAsync(failoverUrl), destination, cancelToken, progressBytes);
+                    using (var source = await client.GetStreamAsync(failoverUrl))
+                    {
+                        await StreamCopyAsync(source, destination, cancelToken, progressBytes);
+                    }
                 }
                 catch (Exception secondEx)
                 {

@@ -106,9 +106,10 @@ namespace BrutalLegendModManager.Tests
         }
 
         [Fact]
-        public async Task ReadSiteAsText_HttpsFailureIsRetriedOverHttp_HttpFailureIsNot()
+        public async Task ReadSiteAsText_FailureIsNotRetried_NotEvenHttpsOverHttp()
         {
-            Assert.Equal("hello", await SiteReader.ReadSiteAsText(Url("/x", "https")));
+            Assert.Equal("hello", await SiteReader.ReadSiteAsText(Url("/x")));
+            await Assert.ThrowsAsync<HttpRequestException>(() => SiteReader.ReadSiteAsText(Url("/x", "https")));
             await Assert.ThrowsAsync<HttpRequestException>(() => SiteReader.ReadSiteAsText(Url("/missing")));
         }
 
