@@ -201,6 +201,12 @@ namespace BrutalLegendModManager
                 knownBackups.AddNew(new FileInfo(Path.Combine(this.PacksPath, f.FilenameOnly)));
             }
 
+            // Known game files that the mod leaves out are removed below, so they are backed up too
+            foreach (var f in filesToRemove.Where(x => allKnownFiles.ContainsKey(x.FilenameOnly) && !knownBackups.ZippedFiles.ContainsKey(x.FilenameOnly)).ToArray())
+            {
+                knownBackups.AddNew(f.FullFile);
+            }
+
             // This is the last cancellation point; after it, files are deleted and replaced
             // without further checks.
             cancelToken.ThrowIfCancellationRequested();
