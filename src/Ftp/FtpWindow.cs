@@ -267,7 +267,11 @@ namespace BrutalLegendModManager.Ftp
             // cancels the download.
             var txt = await this.client.Get(x => this.GetFtpTextFile(descItem, x, this.GetToken()));
             file.SetDescription(txt);
-            this.TxtDesc.Text = file.Description ?? string.Empty;
+            // Another mod may have been selected while this one's text was downloading.
+            if (this.TvFiles.SelectedItem == file)
+            {
+                this.TxtDesc.Text = file.Description ?? string.Empty;
+            }
         }
 
         /// <summary>
@@ -506,6 +510,7 @@ namespace BrutalLegendModManager.Ftp
             }
             else
             {
+                var pinged = false;
                 await this.FtpOpAndRefresh(async ftp =>
                 {
                     // FtpVerify.Throw makes a failed post-upload verification raise an exception
@@ -530,11 +535,15 @@ namespace BrutalLegendModManager.Ftp
                     {
                         this.RefreshedAtLeastOnce = true;
                         await SiteReader.ReadSiteAsText(this.refreshModsUrl);
+                        pinged = true;
                     }
                 }, uploadFullName);
-                // Cleared after FtpOpAndRefresh set it, because the ping above already happened.
-                // Closing the window then does not ping again.
-                this.needToRefreshMods = false;
+                // Cleared after FtpOpAndRefresh set it when the ping above happened. Closing the
+                // window then does not ping again.
+                if (pinged)
+                {
+                    this.needToRefreshMods = false;
+                }
             }
         }
 
