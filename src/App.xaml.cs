@@ -186,12 +186,20 @@ namespace BrutalLegendModManager
 
     void Dispatcher_UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
+      // Both handlers see the same exception; the one that runs second leaves it be.
+      if (e.Handled)
+        return;
+
       ExceptionHandler.HandleException(e.Exception);
       e.Handled = true;
     }
 
     private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
+      // Both handlers see the same exception; the one that runs second leaves it be.
+      if (e.Handled)
+        return;
+
       ExceptionHandler.HandleException(e.Exception);
       e.Handled = true;
     }
