@@ -113,12 +113,13 @@ namespace BrutalLegendModManager
             if (shortHashToFile.Sum(x => x.Value.FileSize) <= maxLeaveOpenBytes)
                 return;
 
-            // Begin trimming. Start with mods which have not been accessed in a long while.
+            // Begin trimming. Start with mods the site no longer lists, then those which have not
+            // been accessed in a long while.
             // The file sizes stuff is so that if 2 mods haven't been accessed lately
             // (possible, if the user downloaded OLD mods), and removing the bigger one is enough, then doing that.
             List<CachedModFile> cachedToRemove = shortHashToFile.Values
-                .OrderBy(x => allMods.ContainsKey(x.ShortHash) ? 0 : 1)
-                .OrderBy(x => x.Info.LastAccessTimeUtc)
+                .OrderBy(x => allMods.ContainsKey(x.ShortHash) ? 1 : 0)
+                .ThenBy(x => x.Info.LastAccessTimeUtc)
                 .ThenByDescending(x => x.FileSize)
                 .ThenBy(x => x.Info.Name, StringComparer.OrdinalIgnoreCase)
                 .Reverse()
