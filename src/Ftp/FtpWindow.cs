@@ -32,13 +32,13 @@ namespace BrutalLegendModManager.Ftp
 
         private readonly string refreshModsUrl;
         internal bool RefreshedAtLeastOnce;
-        internal FtpWindow(FtpCommands ftpCommands, string refreshMods)
+        internal FtpWindow(FtpCommands ftpCommands, string refreshModsUrl)
         {
             this.InitializeComponent();
 
-            this.client = Ensure.ArgNotNull(ftpCommands, "ftpCommands");
+            this.client = Ensure.ArgNotNull(ftpCommands, nameof(ftpCommands));
 
-            this.refreshModsUrl = refreshMods;
+            this.refreshModsUrl = refreshModsUrl;
 
             this.UpdateDescriptionTextWrapping();
         }
@@ -129,7 +129,7 @@ namespace BrutalLegendModManager.Ftp
         /// </summary>
         private Task FtpOpAndRefresh(Func<FtpClient, Task> ftpAction, FtpTreeViewItem selectAfterRefresh)
         {
-            return this.FtpOpAndRefresh(ftpAction, (selectAfterRefresh == null ? null : selectAfterRefresh.FullName));
+            return this.FtpOpAndRefresh(ftpAction, selectAfterRefresh?.FullName);
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace BrutalLegendModManager.Ftp
         /// </summary>
         private async Task FtpOpAndRefresh(Func<FtpClient, Task> ftpAction, string selectFullPathAfterRefresh)
         {
-            Ensure.ArgNotNull(ftpAction, "ftpAction");
+            Ensure.ArgNotNull(ftpAction, nameof(ftpAction));
 
             await this.DoBusyOp(async () =>
             {
@@ -165,7 +165,7 @@ namespace BrutalLegendModManager.Ftp
         /// </summary>
         private async Task DoBusyOp(Func<Task> longAction)
         {
-            Ensure.ArgNotNull(longAction, "longAction");
+            Ensure.ArgNotNull(longAction, nameof(longAction));
 
             try
             {
@@ -226,7 +226,7 @@ namespace BrutalLegendModManager.Ftp
         /// </summary>
         private async Task<string> GetFtpTextFile(FtpListItem remoteTextFile, FtpClient ftp, CancellationToken token)
         {
-            Ensure.ArgNotNull(remoteTextFile, "remoteTextFile");
+            Ensure.ArgNotNull(remoteTextFile, nameof(remoteTextFile));
 
             var content = await ftp.DownloadAsync(remoteTextFile.FullName, token);
             return Safe.UTF8.GetString(content);
@@ -482,8 +482,8 @@ namespace BrutalLegendModManager.Ftp
 
         private async Task UploadFileAsync(FileInfo fileToUpload, FtpTreeViewItem dir)
         {
-            Ensure.ArgNotNull(fileToUpload, "fileToUpload");
-            Ensure.ArgNotNull(dir, "dir");
+            Ensure.ArgNotNull(fileToUpload, nameof(fileToUpload));
+            Ensure.ArgNotNull(dir, nameof(dir));
 
             // The extension check is case-insensitive, so ".ZIP" is accepted.
             if (!string.Equals(fileToUpload.Extension, ".zip", StringComparison.OrdinalIgnoreCase))
