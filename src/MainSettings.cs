@@ -206,9 +206,8 @@ namespace BrutalLegendModManager
 				j.Add("showBeta", showBeta);
 			}
 
-			var settingsFile = SettingsFilePath;
-			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(settingsFile));
-			System.IO.File.WriteAllText(settingsFile, j.ToString(Formatting.Indented));
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(SettingsFilePath));
+			System.IO.File.WriteAllText(SettingsFilePath, j.ToString(Formatting.Indented));
 
 			// Cleared only after the file is written, so a failed save leaves the first-run state
 			// and the closing prompt in place.

@@ -141,7 +141,7 @@ namespace BrutalLegendModManager
             }
 
             // Rebuilt from disk because some files may not have been deleted.
-            Refresh(); // Rebuilt from disk because some files may not have been deleted.
+            Refresh();
 
             // Still over the limit after every deletable file was tried; the download should not
             // proceed.

@@ -247,7 +247,7 @@ namespace BrutalLegendModManager
                 .Select(x => x.intended)
                 .ToArray();
 
-            var allowedSources = new List<SiteKnownFile>();
+            var knownSources = new List<SiteKnownFile>();
             var unknownSources = new List<SiteInnerFile>();
             foreach (var wanted in mismatchingIntendedFiles)
             {
@@ -257,7 +257,7 @@ namespace BrutalLegendModManager
                 if (knownMatch != null && knownMatch.Sha1.IsSameHash(wanted.Sha1))
                 {
                     // The known file matches; use it
-                    allowedSources.Add(knownMatch);
+                    knownSources.Add(knownMatch);
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace BrutalLegendModManager
                 }
             }
 
-            knownFilesToPutIn = new MatchingKnownFileList(allowedSources);
+            knownFilesToPutIn = new MatchingKnownFileList(knownSources);
             modFilesToPutIn = new SiteInnerFileList(unknownSources);
 
             // Files the mod does not list are deleted, even if they are known game files.

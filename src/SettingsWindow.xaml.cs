@@ -21,7 +21,7 @@ namespace BrutalLegendModManager
 			this.TxtSteamDir.Text = settings.EnteredSteamDirectory ?? string.Empty;
 			this.TxtDataDir.Text = settings.DataDir ?? string.Empty;
 			// The value is never below -1 because the constructor clamps it.
-			this.TxtModsCacheSizeMb.Text = settings.MaxCacheMb.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
+			this.TxtModsCacheSizeMb.Text = settings.MaxCacheMb.ToString(CultureInfo.InvariantCulture);
 			// The default command is shown as blank, matching the "leave blank for the default"
 			// hint, so an unchanged default is not saved into the file.
 			this.TxtRunApp.Text = !string.Equals(settings.RunApp, MainSettings.DefaultRunApp, StringComparison.Ordinal) ? settings.RunApp ?? string.Empty : string.Empty;
